@@ -1,0 +1,20 @@
+/*
+ * Declares the entries shown in the phone's app picker and the interface that lists them; each
+ * entry pairs a display name and kind with a launch target and an optional icon hash.
+ */
+using PritaVel.Agent.Core.Profiles;
+using Microsoft.Extensions.Logging;
+
+namespace PritaVel.Agent.Core.Apps;
+
+/// <summary>
+/// One installed application/game offered to the phone's app picker. <c>Target</c> is
+/// exactly what a <c>launch</c> action stores, so the selection maps 1:1 onto the wire.
+/// </summary>
+public sealed record AppEntry(string AppId, string Name, string Kind, AppTarget Target, string? IconHash = null);
+
+/// <summary>Lists the applications offered to the phone's app picker.</summary>
+public interface IAppCatalog
+{
+    Task<IReadOnlyList<AppEntry>> GetAppsAsync(bool refresh, CancellationToken ct);
+}

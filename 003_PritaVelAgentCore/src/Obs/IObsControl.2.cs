@@ -1,0 +1,10 @@
+/*
+ * Contract for reading the scene list from OBS, with cancellation.
+ */
+namespace PritaVel.Agent.Core.Obs;
+
+/// <summary>OBS control.</summary>
+public interface IObsControl
+{
+    Task<ObsSceneList> GetScenesAsync(CancellationToken ct);
+}
