@@ -4,17 +4,17 @@ namespace PritaVel.Agent.Core;
 public enum UsbState
 {
     /// <summary>No <c>adb</c> binary found.</summary>
-    AdbUnavailable,
+    NoAdb,
 
     /// <summary>adb present, no devices attached.</summary>
-    NoDevice,
+    Searching,
 
     /// <summary>A device is attached but not yet authorized for debugging.</summary>
     Unauthorized,
 
     /// <summary>A device is attached but not ready.</summary>
-    Offline,
+    NoForward,
 
     /// <summary>The port forwarding is established.</summary>
-    Forwarded,
+    Connected,
 }

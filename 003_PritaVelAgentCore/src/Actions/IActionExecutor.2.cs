@@ -6,9 +6,6 @@ using PritaVel.Agent.Core.Profiles;
 namespace PritaVel.Agent.Core.Actions;
 
 /// <summary>Executes one action payload.</summary>
-public interface IActionExecutor
+public partial interface IActionExecutor
 {
-    IReadOnlyCollection<string> ActionTypes { get; }
-
-    Task<ActionOutcome> ExecuteAsync(ActionDefinition action, CancellationToken ct);
 }

@@ -29,7 +29,7 @@ public sealed class ActionFailedException(string code, string message) : Excepti
 /// <summary>
 /// Runs one validated action. The engine runs steps in plan order so multi order is deterministic.
 /// </summary>
-public interface IActionExecutor
+public partial interface IActionExecutor
 {
     /// <summary>Action types this executor handles ("key_press", …).</summary>
     IReadOnlyCollection<string> ActionTypes { get; }

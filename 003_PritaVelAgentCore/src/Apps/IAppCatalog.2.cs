@@ -4,7 +4,6 @@
 namespace PritaVel.Agent.Core.Apps;
 
 /// <summary>Enumerates launchable apps.</summary>
-public interface IAppCatalog
+public partial interface IAppCatalog
 {
-    Task<IReadOnlyList<AppEntry>> GetAppsAsync(bool refresh, CancellationToken ct);
 }

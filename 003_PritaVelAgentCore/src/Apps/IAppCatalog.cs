@@ -14,7 +14,7 @@ namespace PritaVel.Agent.Core.Apps;
 public sealed record AppEntry(string AppId, string Name, string Kind, AppTarget Target, string? IconHash = null);
 
 /// <summary>Lists the applications offered to the phone's app picker.</summary>
-public interface IAppCatalog
+public partial interface IAppCatalog
 {
     Task<IReadOnlyList<AppEntry>> GetAppsAsync(bool refresh, CancellationToken ct);
 }

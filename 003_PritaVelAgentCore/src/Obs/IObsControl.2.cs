@@ -4,7 +4,6 @@
 namespace PritaVel.Agent.Core.Obs;
 
 /// <summary>OBS control.</summary>
-public interface IObsControl
+public partial interface IObsControl
 {
-    Task<ObsSceneList> GetScenesAsync(CancellationToken ct);
 }

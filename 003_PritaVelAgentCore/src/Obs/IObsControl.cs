@@ -17,7 +17,7 @@ public sealed record ObsSceneList(IReadOnlyList<string> Scenes, string Current);
 /// <summary>
 /// OBS control surface for the PC runtime.
 /// </summary>
-public interface IObsControl
+public partial interface IObsControl
 {
     Task<ObsSceneList> GetScenesAsync(CancellationToken ct);
 }

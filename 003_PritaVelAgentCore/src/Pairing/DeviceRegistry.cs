@@ -57,9 +57,9 @@ public sealed class DeviceRegistry
         // Load must run before UnlockKeys, because UnlockKeys fills in Key for the entries Load
         // returned.
         _file = Load();
-        // The file is rewritten only when an old entry was migrated, so a normal start does no
-        // disk write.
-        if (UnlockKeys())
+        // The file is written only when an old entry was migrated or there is none yet, so a
+        // normal start does no disk write.
+        if (UnlockKeys() || !File.Exists(_paths.DevicesFile))
         {
             TrySave();
         }

@@ -6,6 +6,7 @@
  * registry call run after the lock is released.
  */
 using System.Security.Cryptography;
+using ErrorCode = PritaVel.Agent.Core.ErrorCodes;
 
 namespace PritaVel.Agent.Core.Pairing;
 

@@ -10,7 +10,6 @@ namespace PritaVel.Agent.Core.Storage
     using System.Text.Encodings.Web;
     using System.Text.Json;
     using System.Text.Json.Serialization;
-    using System.Text.Json.Serialization.Converters;
     using System.Text.Json.Serialization.Metadata;
     using PritaVel.Agent.Core.Apps;
     using PritaVel.Agent.Core.Pairing;

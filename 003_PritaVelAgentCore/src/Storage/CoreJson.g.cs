@@ -138,7 +138,7 @@ namespace PritaVel.Agent.Core.Storage
                 NumberHandling = null,
                 PropertyName = "AppId",
                 JsonPropertyName = null,
-                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Apps.AppEntry).GetProperty("AppId", InstanceMemberBindingFlags, binder: null, propertyType: typeof(string), indexParameters: Type.EmptyTypes, modifiers: null)
+                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Apps.AppEntry).GetProperty("AppId", InstanceMemberBindingFlags, binder: null, returnType: typeof(string), types: Type.EmptyTypes, modifiers: null)
             };
             properties[0] = JsonMetadataServices.CreatePropertyInfo<string>(options, info0);
             properties[0].IsGetNullable = false;
@@ -159,7 +159,7 @@ namespace PritaVel.Agent.Core.Storage
                 NumberHandling = null,
                 PropertyName = "Name",
                 JsonPropertyName = null,
-                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Apps.AppEntry).GetProperty("Name", InstanceMemberBindingFlags, binder: null, propertyType: typeof(string), indexParameters: Type.EmptyTypes, modifiers: null)
+                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Apps.AppEntry).GetProperty("Name", InstanceMemberBindingFlags, binder: null, returnType: typeof(string), types: Type.EmptyTypes, modifiers: null)
             };
             properties[1] = JsonMetadataServices.CreatePropertyInfo<string>(options, info1);
             properties[1].IsGetNullable = false;
@@ -180,7 +180,7 @@ namespace PritaVel.Agent.Core.Storage
                 NumberHandling = null,
                 PropertyName = "Kind",
                 JsonPropertyName = null,
-                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Apps.AppEntry).GetProperty("Kind", InstanceMemberBindingFlags, binder: null, propertyType: typeof(string), indexParameters: Type.EmptyTypes, modifiers: null)
+                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Apps.AppEntry).GetProperty("Kind", InstanceMemberBindingFlags, binder: null, returnType: typeof(string), types: Type.EmptyTypes, modifiers: null)
             };
             properties[2] = JsonMetadataServices.CreatePropertyInfo<string>(options, info2);
             properties[2].IsGetNullable = false;
@@ -201,7 +201,7 @@ namespace PritaVel.Agent.Core.Storage
                 NumberHandling = null,
                 PropertyName = "Target",
                 JsonPropertyName = null,
-                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Apps.AppEntry).GetProperty("Target", InstanceMemberBindingFlags, binder: null, propertyType: typeof(global::PritaVel.Agent.Core.Profiles.AppTarget), indexParameters: Type.EmptyTypes, modifiers: null)
+                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Apps.AppEntry).GetProperty("Target", InstanceMemberBindingFlags, binder: null, returnType: typeof(global::PritaVel.Agent.Core.Profiles.AppTarget), types: Type.EmptyTypes, modifiers: null)
             };
             properties[3] = JsonMetadataServices.CreatePropertyInfo<global::PritaVel.Agent.Core.Profiles.AppTarget>(options, info3);
             properties[3].IsGetNullable = false;
@@ -222,7 +222,7 @@ namespace PritaVel.Agent.Core.Storage
                 NumberHandling = null,
                 PropertyName = "IconHash",
                 JsonPropertyName = null,
-                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Apps.AppEntry).GetProperty("IconHash", InstanceMemberBindingFlags, binder: null, propertyType: typeof(string), indexParameters: Type.EmptyTypes, modifiers: null)
+                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Apps.AppEntry).GetProperty("IconHash", InstanceMemberBindingFlags, binder: null, returnType: typeof(string), types: Type.EmptyTypes, modifiers: null)
             };
             properties[4] = JsonMetadataServices.CreatePropertyInfo<string>(options, info4);
 
@@ -378,7 +378,7 @@ namespace PritaVel.Agent.Core.Storage
                 NumberHandling = null,
                 PropertyName = "Devices",
                 JsonPropertyName = null,
-                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Pairing.DevicesFile).GetProperty("Devices", InstanceMemberBindingFlags, binder: null, propertyType: typeof(global::System.Collections.Generic.List<global::PritaVel.Agent.Core.Pairing.PairedDevice>), indexParameters: Type.EmptyTypes, modifiers: null)
+                AttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Pairing.DevicesFile).GetProperty("Devices", InstanceMemberBindingFlags, binder: null, returnType: typeof(global::System.Collections.Generic.List<global::PritaVel.Agent.Core.Pairing.PairedDevice>), types: Type.EmptyTypes, modifiers: null)
             };
             properties[0] = JsonMetadataServices.CreatePropertyInfo<global::System.Collections.Generic.List<global::PritaVel.Agent.Core.Pairing.PairedDevice>>(options, info0);
             properties[0].IsGetNullable = false;
