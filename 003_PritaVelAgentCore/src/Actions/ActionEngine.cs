@@ -152,12 +152,14 @@ public sealed class ActionEngine : IAsyncDisposable
     public async ValueTask DisposeAsync()
     {
         // Completing the writer makes further TryWrite calls fail, and cancelling stops
-        // ReadAllAsync even if items are still queued.
+        // ReadAllAsync even if items are still queued; those are answered as cancelled below.
         _queue.Writer.TryComplete();
         await _stop.CancelAsync().ConfigureAwait(false);
         // The cancellation surfaces from the worker as OperationCanceledException, which is
         // expected here and ignored.
         try { await _worker.ConfigureAwait(false); } catch (OperationCanceledException) { }
+        while (_queue.Reader.TryRead(out var item))
+            item.Done.TrySetResult(ActionOutcome.Fail("ACTION_FAILED", "Cancelled."));
         _stop.Dispose();
     }
 

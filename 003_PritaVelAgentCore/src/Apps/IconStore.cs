@@ -24,7 +24,7 @@ public sealed partial class IconStore
     /// <summary>Cache directory under <see cref="AgentPaths"/>.</summary>
     public IconStore(AgentPaths paths) => _paths = paths;
 
-    [System.Text.RegularExpressions.GeneratedRegex("^[0-9a-f]{64}$")]
+    [System.Text.RegularExpressions.GeneratedRegex("^[0-9a-f]{64}\\z")]
     private static partial System.Text.RegularExpressions.Regex HashPattern();
 
     /// <summary>The cached PNG, or null if the hash is malformed or unknown.</summary>

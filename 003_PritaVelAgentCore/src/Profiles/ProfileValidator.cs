@@ -31,15 +31,15 @@ namespace PritaVel.Agent.Core.Profiles
         public const int MaxGridSide = 8;
 
         /// <summary>Ids are generated 'p_…' / 'pg_…' / 'b_…'; the whole alphabet stays path-safe.</summary>
-        [GeneratedRegex("^[A-Za-z0-9_-]{1,64}$")]
+        [GeneratedRegex("^[A-Za-z0-9_-]{1,64}\\z")]
         private static partial Regex IdPattern();
 
         /// <summary>Only #RRGGBB and #AARRGGBB are accepted.</summary>
-        [GeneratedRegex("^#([0-9A-Fa-f]{6}|[0-9A-Fa-f]{8})$")]
+        [GeneratedRegex("^#([0-9A-Fa-f]{6}|[0-9A-Fa-f]{8})\\z")]
         private static partial Regex ColorPattern();
 
         /// <summary>SHA-256, lowercase hex.</summary>
-        [GeneratedRegex("^[0-9a-f]{64}$")]
+        [GeneratedRegex("^[0-9a-f]{64}\\z")]
         private static partial Regex HashPattern();
 
         /// <summary>
