@@ -2,6 +2,7 @@
  * Defines the result every action run produces, the exception executors throw to fail with a
  * specific error code, and the interface through which the engine hands an action to the executor
  * registered for its type.
+ * Contract for running one action; it advertises which action type strings it handles.
  */
 using System.Collections.Immutable;
 using PritaVel.Agent.Core.Profiles;
@@ -26,10 +27,11 @@ public sealed class ActionFailedException(string code, string message) : Excepti
     public string Code { get; } = code;
 }
 
-/// <summary>
+/// <summary>Executes one action payload.</summary>
+/// <remarks>
 /// Runs one validated action. The engine runs steps in plan order so multi order is deterministic.
-/// </summary>
-public partial interface IActionExecutor
+/// </remarks>
+public interface IActionExecutor
 {
     /// <summary>Action types this executor handles ("key_press", …).</summary>
     IReadOnlyCollection<string> ActionTypes { get; }

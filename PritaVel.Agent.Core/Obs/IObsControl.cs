@@ -2,6 +2,7 @@
  * Describes the available streaming scenes and which one is current; the fallback implementation
  * fails every call by throwing ActionFailedException with code ACTION_DISABLED instead of
  * returning a list.
+ * Contract for reading the scene list from OBS, with cancellation.
  */
 using PritaVel.Agent.Core.Actions;
 using PritaVel.Agent.Core.Profiles;
@@ -17,7 +18,7 @@ public sealed record ObsSceneList(IReadOnlyList<string> Scenes, string Current);
 /// <summary>
 /// OBS control surface for the PC runtime.
 /// </summary>
-public partial interface IObsControl
+public interface IObsControl
 {
     Task<ObsSceneList> GetScenesAsync(CancellationToken ct);
 }

@@ -235,32 +235,6 @@ namespace PritaVel.Agent.Core.Storage
                 IsMemberInitializer = true,
             }
         };
-        public JsonTypeInfo<global::PritaVel.Agent.Core.Profiles.ActionDefinition> ActionDefinition => _ActionDefinition ??= (JsonTypeInfo<global::PritaVel.Agent.Core.Profiles.ActionDefinition>)Options.GetTypeInfo(typeof(global::PritaVel.Agent.Core.Profiles.ActionDefinition));
-
-        private JsonTypeInfo<global::PritaVel.Agent.Core.Profiles.ActionDefinition> Create_ActionDefinition(JsonSerializerOptions options)
-        {
-            if (!TryGetTypeInfoForRuntimeCustomConverter<global::PritaVel.Agent.Core.Profiles.ActionDefinition>(options, out JsonTypeInfo<global::PritaVel.Agent.Core.Profiles.ActionDefinition> jsonTypeInfo))
-            {
-                var objectInfo = new JsonObjectInfoValues<global::PritaVel.Agent.Core.Profiles.ActionDefinition>
-                {
-                    ObjectCreator = null,
-                    ObjectWithParameterizedConstructorCreator = static args => new global::PritaVel.Agent.Core.Profiles.ActionDefinition()
-                    {
-                        Type = (string)args[0],
-                    },
-                    PropertyMetadataInitializer = _ => ActionDefinitionPropInit(options),
-                    ConstructorParameterMetadataInitializer = ActionDefinitionCtorParamInit,
-                    ConstructorAttributeProviderFactory = static () => typeof(global::PritaVel.Agent.Core.Profiles.ActionDefinition).GetConstructor(global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic, binder: null, global::System.Array.Empty<global::System.Type>(), modifiers: null),
-                    SerializeHandler = null,
-                };
-
-                jsonTypeInfo = JsonMetadataServices.CreateObjectInfo<global::PritaVel.Agent.Core.Profiles.ActionDefinition>(options, objectInfo);
-                jsonTypeInfo.NumberHandling = null;
-            }
-
-            jsonTypeInfo.OriginatingResolver = this;
-            return jsonTypeInfo;
-        }
     }
 }
 #pragma warning restore CA1869 // Cache and reuse 'JsonSerializerOptions' instances
