@@ -39,7 +39,7 @@ public sealed class AdbClient(int port)
             yield return AdbProtocol.ParseDeviceList(text);
     }
 
-    public async Task<IReadOnlyList<(string A, string B)>> ListReversesAsync(string serial, CancellationToken ct)
+    public async Task<IReadOnlyList<(string Local, string Remote)>> ListReversesAsync(string serial, CancellationToken ct)
     {
         using var client = await TransportAsync(serial, ct);
         await RequestAsync(client, "reverse:list-forward", ct);

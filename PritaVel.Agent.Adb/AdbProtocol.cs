@@ -63,7 +63,7 @@ public static class AdbProtocol
     /// Parses `adb forward --list` / `adb reverse --list` output into (local, remote) tuples.
     /// The first column is skipped by position.
     /// </summary>
-    public static IReadOnlyList<(string A, string B)> ParseForwardList(string text) =>
+    public static IReadOnlyList<(string Local, string Remote)> ParseForwardList(string text) =>
         text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
             .Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries))
             .Where(p => p.Length >= 3)

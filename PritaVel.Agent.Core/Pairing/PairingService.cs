@@ -6,7 +6,6 @@
  * registry call run after the lock is released.
  */
 using System.Security.Cryptography;
-using ErrorCode = PritaVel.Agent.Core.ErrorCodes;
 
 namespace PritaVel.Agent.Core.Pairing;
 
@@ -76,7 +75,7 @@ public sealed class PairingService(DeviceRegistry devices, TimeProvider time)
             {
                 // Example: while phone A's code is live, a Begin from phone B fails until A's code
                 // expires.
-                return Fail(ErrorCode.PairingLocked, "Another phone is pairing with this PC. Try again in 2 minutes.");
+                return Fail(ErrorCodes.PairingLocked, "Another phone is pairing with this PC. Try again in 2 minutes.");
             }
 
             // The repeat rate limit never blocks a fresh pairing (none pending).
@@ -131,13 +130,13 @@ public sealed class PairingService(DeviceRegistry devices, TimeProvider time)
             // attempt.
             if (_pending is null || _pending.DeviceId != deviceId)
             {
-                return Fail(ErrorCode.PairingFailed, "Start pairing again.");
+                return Fail(ErrorCodes.PairingFailed, "Start pairing again.");
             }
 
             if (_pending.ExpiresAt <= time.GetUtcNow())
             {
                 _pending = null;
-                return Fail(ErrorCode.PairingFailed, "The code expired. Start pairing again.");
+                return Fail(ErrorCodes.PairingFailed, "The code expired. Start pairing again.");
             }
 
             // A null code is compared as empty. Codes of different lengths never match.
@@ -178,14 +177,14 @@ public sealed class PairingService(DeviceRegistry devices, TimeProvider time)
         // reopen wins.
         if (IsDisabled)
         {
-            return Fail(ErrorCode.PairingLocked,
+            return Fail(ErrorCodes.PairingLocked,
                 "Pairing is turned off after too many wrong codes. Choose \"Show pairing code\" in the PritaVel tray menu on the PC.");
         }
 
         DateTimeOffset now = time.GetUtcNow();
         if (now < _lockedUntil)
         {
-            string code = ErrorCode.PairingLocked;
+            string code = ErrorCodes.PairingLocked;
             // Seconds are rounded up, so 12.3 seconds left reads as "13 seconds".
             return Fail(code, $"Too many wrong codes. Try again in {(int)Math.Ceiling((_lockedUntil - now).TotalSeconds)} seconds.");
         }
@@ -220,7 +219,7 @@ public sealed class PairingService(DeviceRegistry devices, TimeProvider time)
             _lockedUntil = now + LockoutDuration;
             return Blocked()!;
         }
-        return Fail(ErrorCode.PairingFailed, "That code is not right. Check the code on the PC.");
+        return Fail(ErrorCodes.PairingFailed, "That code is not right. Check the code on the PC.");
     }
 
     private static PairingAttempt Fail(string code, string message) => new(false, Error: new ErrorInfo(code, message));

@@ -199,10 +199,10 @@ namespace PritaVel.Agent.Core.Profiles
             {
                 // A null base skips this check; otherwise only an exact match passes. For example,
                 // base 5 against stored 6 fails before anything is changed.
-                if (baseRevision is { } base_ && base_ != _doc.Revision)
+                if (baseRevision is { } expectedRevision && expectedRevision != _doc.Revision)
                 {
                     return StoreResult.Fail("CONFLICT",
-                        $"Profiles changed on the PC (revision {_doc.Revision}, you had {base_}).");
+                        $"Profiles changed on the PC (revision {_doc.Revision}, you had {expectedRevision}).");
                 }
 
                 // The delegate works on a clone, so a delegate that edits and then returns a

@@ -111,49 +111,49 @@ namespace PritaVel.Agent.Core.Profiles
             var buttonIds = new HashSet<string>(StringComparer.Ordinal);
             foreach (var page in profile.Pages)
             {
-                var page_p = $"{prefix} page '{page.Id}'";
-                if (!IdPattern().IsMatch(page.Id)) errors.Add($"{page_p}: invalid id");
-                if (!pageIds.Add(page.Id)) errors.Add($"{page_p}: duplicate page id");
-                if (page.Name.Length > MaxProfileNameLength) errors.Add($"{page_p}: name too long");
+                var pagePrefix = $"{prefix} page '{page.Id}'";
+                if (!IdPattern().IsMatch(page.Id)) errors.Add($"{pagePrefix}: invalid id");
+                if (!pageIds.Add(page.Id)) errors.Add($"{pagePrefix}: duplicate page id");
+                if (page.Name.Length > MaxProfileNameLength) errors.Add($"{pagePrefix}: name too long");
 
                 var cells = new HashSet<(int, int)>();
                 foreach (var button in page.Buttons)
                 {
-                    var b_p = $"{page_p} button '{button.Id}'";
-                    if (!IdPattern().IsMatch(button.Id)) errors.Add($"{b_p}: invalid id");
-                    if (!buttonIds.Add(button.Id)) errors.Add($"{b_p}: duplicate button id");
+                    var buttonPrefix = $"{pagePrefix} button '{button.Id}'";
+                    if (!IdPattern().IsMatch(button.Id)) errors.Add($"{buttonPrefix}: invalid id");
+                    if (!buttonIds.Add(button.Id)) errors.Add($"{buttonPrefix}: duplicate button id");
 
                     // Positions are zero-based: in a 5×3 grid, columns 0–4 and rows 0–2 are valid,
                     // so (5,0) is outside.
                     if (button.Pos.Col < 0 || button.Pos.Row < 0 ||
                         button.Pos.Col >= profile.Grid.Cols || button.Pos.Row >= profile.Grid.Rows)
-                        errors.Add($"{b_p}: position ({button.Pos.Col},{button.Pos.Row}) is outside the {profile.Grid.Cols}×{profile.Grid.Rows} grid");
+                        errors.Add($"{buttonPrefix}: position ({button.Pos.Col},{button.Pos.Row}) is outside the {profile.Grid.Cols}×{profile.Grid.Rows} grid");
                     else if (!cells.Add((button.Pos.Col, button.Pos.Row)))
-                        errors.Add($"{b_p}: another button already uses ({button.Pos.Col},{button.Pos.Row})");
+                        errors.Add($"{buttonPrefix}: another button already uses ({button.Pos.Col},{button.Pos.Row})");
 
                     // A null label passes, because the lifted comparison with null is false.
-                    if (button.Label?.Length > MaxLabelLength) errors.Add($"{b_p}: label longer than {MaxLabelLength}");
+                    if (button.Label?.Length > MaxLabelLength) errors.Add($"{buttonPrefix}: label longer than {MaxLabelLength}");
                     if (button.LabelPosition is not null && !s_labelPositions.Contains(button.LabelPosition))
-                        errors.Add($"{b_p}: unknown labelPosition");
+                        errors.Add($"{buttonPrefix}: unknown labelPosition");
 
                     var icon = button.Icon;
                     if (icon is not null)
                     {
-                        if (!s_iconTypes.Contains(icon.Type)) errors.Add($"{b_p}: unknown icon type");
+                        if (!s_iconTypes.Contains(icon.Type)) errors.Add($"{buttonPrefix}: unknown icon type");
                         if (icon.Hash is not null && !HashPattern().IsMatch(icon.Hash))
-                            errors.Add($"{b_p}: icon hash is not a SHA-256 hex string");
+                            errors.Add($"{buttonPrefix}: icon hash is not a SHA-256 hex string");
                     }
 
                     // Background and tint are optional; only a value that is present must match
                     // the colour pattern.
-                    if (button.Style?.Bg is { } bg && !ColorPattern().IsMatch(bg)) errors.Add($"{b_p}: bg must be #RRGGBB or #AARRGGBB");
-                    if (button.Style?.Tint is { } tint && !ColorPattern().IsMatch(tint)) errors.Add($"{b_p}: tint must be #RRGGBB or #AARRGGBB");
+                    if (button.Style?.Bg is { } bg && !ColorPattern().IsMatch(bg)) errors.Add($"{buttonPrefix}: bg must be #RRGGBB or #AARRGGBB");
+                    if (button.Style?.Tint is { } tint && !ColorPattern().IsMatch(tint)) errors.Add($"{buttonPrefix}: tint must be #RRGGBB or #AARRGGBB");
 
                     // Actions are checked only when a validator is given; the store's load path
                     // passes null.
                     if (button.Action is { } action && actions is not null)
                     {
-                        errors.AddRange(actions.Validate(action).Select(e => $"{b_p}: {e}"));
+                        errors.AddRange(actions.Validate(action).Select(e => $"{buttonPrefix}: {e}"));
                     }
                 }
             }
