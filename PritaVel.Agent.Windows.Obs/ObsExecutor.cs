@@ -16,7 +16,7 @@ namespace PritaVel.Agent.Windows.Obs;
 /// </summary>
 public sealed class ObsExecutor : IActionExecutor
 {
-    private ObsClient _obs;
+    private readonly ObsClient _obs;
 
     public IReadOnlyCollection<string> ActionTypes { get; }
 

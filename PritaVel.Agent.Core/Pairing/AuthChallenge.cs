@@ -1,5 +1,4 @@
 namespace PritaVel.Agent.Core.Pairing
-
 {
     /// <summary>
     /// Everything both sides must agree on for proofs to match: both ids plus the two nonces.

@@ -49,8 +49,7 @@ public static class AuthProof
     /// <summary>32 random bytes, base64-encoded.</summary>
     public static string NewNonce()
     {
-        byte[] bytes = RandomNumberGenerator.GetBytes(32);
-        return Convert.ToBase64String(bytes);
+        return Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
     }
 
     /// <summary>
@@ -75,10 +74,10 @@ public static class AuthProof
         // Both buffers are exactly the HMAC-SHA256 size. A string that decodes to more bytes fails
         // TryFromBase64String, and one that decodes to fewer fails the length check, so either way
         // the result is false.
-        Span<byte> a = stackalloc byte[32];
-        Span<byte> b = stackalloc byte[32];
-        return Convert.TryFromBase64String(expected, a, out int read) && read == 32
-            && Convert.TryFromBase64String(actual, b, out int written) && written == 32
+        Span<byte> a = stackalloc byte[HMACSHA256.HashSizeInBytes];
+        Span<byte> b = stackalloc byte[HMACSHA256.HashSizeInBytes];
+        return Convert.TryFromBase64String(expected, a, out int read) && read == HMACSHA256.HashSizeInBytes
+            && Convert.TryFromBase64String(actual, b, out int written) && written == HMACSHA256.HashSizeInBytes
             && CryptographicOperations.FixedTimeEquals(a, b);
     }
 }

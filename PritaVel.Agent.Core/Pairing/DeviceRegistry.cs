@@ -131,7 +131,7 @@ public sealed class DeviceRegistry
         return ok;
     }
 
-    /// <summary>v2: does the challenge response match this device's key?</summary>
+    /// <summary>Does the challenge response match this device's key?</summary>
     public bool VerifyProof(AuthChallenge challenge, string proof)
     {
         var (device, key) = Key(challenge.DeviceId);
@@ -162,7 +162,7 @@ public sealed class DeviceRegistry
             PairedDevice? device = _file.Devices.FirstOrDefault(x => x.DeviceId == deviceId && x.Key is not null);
             // The placeholder is the same length as a real key, so a fixed-time comparison against
             // it returns false instead of stopping early.
-            return (device, device?.Key ?? new byte[32]);
+            return (device, device?.Key ?? new byte[SHA256.HashSizeInBytes]);
         }
     }
 

@@ -117,7 +117,6 @@ public sealed class PairingService(DeviceRegistry devices, TimeProvider time)
     public PairingAttempt Confirm(string deviceId, string code)
     {
         Pending pending;
-        string token;
         using (_gate.EnterScope())
         {
             PairingAttempt? blocked = Blocked();
@@ -153,7 +152,7 @@ public sealed class PairingService(DeviceRegistry devices, TimeProvider time)
 
         // Called outside the lock, so the registry's file write and events don't hold up pairing
         // state.
-        token = devices.Register(pending.DeviceId, pending.DeviceName);
+        string token = devices.Register(pending.DeviceId, pending.DeviceName);
         CodeDismissed?.Invoke();
         return new PairingAttempt(true, Token: token);
     }
@@ -184,9 +183,8 @@ public sealed class PairingService(DeviceRegistry devices, TimeProvider time)
         DateTimeOffset now = time.GetUtcNow();
         if (now < _lockedUntil)
         {
-            string code = ErrorCodes.PairingLocked;
             // Seconds are rounded up, so 12.3 seconds left reads as "13 seconds".
-            return Fail(code, $"Too many wrong codes. Try again in {(int)Math.Ceiling((_lockedUntil - now).TotalSeconds)} seconds.");
+            return Fail(ErrorCodes.PairingLocked, $"Too many wrong codes. Try again in {(int)Math.Ceiling((_lockedUntil - now).TotalSeconds)} seconds.");
         }
         return null;
     }
